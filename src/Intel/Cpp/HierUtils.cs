@@ -107,9 +107,9 @@ namespace Intel.Cpp
                     return itemInfo;
                 }
 
-                // The node type is Document when the active window belongs to the active document.
+                // The node type is Editor when the active window belongs to the active document.
                 // Otherwise the file was chosen from the hierarchy.
-                itemInfo.NodeType = doc != null && dte.ActiveWindow == doc.ActiveWindow ? ENodeType.Document : ENodeType.File;
+                itemInfo.NodeType = doc != null && dte.ActiveWindow == doc.ActiveWindow ? ENodeType.Editor : ENodeType.SourceFile;
 
                 if (!collectCLProps)
                 {
@@ -559,7 +559,7 @@ namespace Intel.Cpp
                 hierarchy = null;
                 return false;
             }
-            hierarchy = Marshal.GetTypedObjectForIUnknown(parentHierPtr, typeof(IVsHierarchy)) as IVsHierarchy;
+            hierarchy = Marshal.GetObjectForIUnknown(parentHierPtr) as IVsHierarchy;
             if (hierarchy == null)
             {
                 return false;
@@ -1164,7 +1164,7 @@ namespace Intel.Cpp
             return VSConstants.S_OK;
         }
 
-        internal static void SetFilesToUseIntelCompiler(IVsHierarchy hierarchy, bool activeConfigurationOnly, string selectedToolset, IList<uint> itemIdsToConvert, IList<VCFile> itemsToConvert)
+        internal static void SetFilesToUseIntelCompiler(IVsHierarchy hierarchy, bool activeConfigurationOnly, string selectedToolset, IList<uint> itemIdsToConvert, IList<VCFile> itemsToConvert = null)
         {
             Collection<string> projectSupportedPlatforms = new Collection<string>();
             Collection<string> projectUnsupportedPlatforms = new Collection<string>();
@@ -1202,7 +1202,7 @@ namespace Intel.Cpp
             }            
         }
 
-        internal static void SetFilesToUseMSVCCompiler(IVsHierarchy hierarchy, bool activeConfigurationOnly, string selectedToolset, IList<uint> itemIdsToConvert, IList<VCFile> itemsToConvert)
+        internal static void SetFilesToUseMSVCCompiler(IVsHierarchy hierarchy, bool activeConfigurationOnly, string selectedToolset, IList<uint> itemIdsToConvert, IList<VCFile> itemsToConvert = null)
         {
             Dictionary<string, bool> changedCfgs = new Dictionary<string, bool>();
 

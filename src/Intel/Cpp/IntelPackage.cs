@@ -24,7 +24,6 @@ using Intel.Cpp.Settings;
 using Intel.Misc.Utilities;
 using Intel.Misc.Utilities.Cpp;
 using VSLangProj80;
-using VSLangProj90;
 using VSLangProj;
 using System.Windows.Forms;
 using Microsoft.Build.Framework;
@@ -189,7 +188,7 @@ namespace Intel.Cpp
                 }
                 else if (pguidCmdGroup == GuidList.guidEldaZoGAPCmdSet_PE)
                 {
-                    if (nCmdID == PkgCmdIDList.cmdidOn || nCmdID == PkgCmdIDList.cmdidOff || nCmdID == PkgCmdIDList.cmdidOpen)
+                    if (nCmdID == PkgCmdIDList.cmdidIntelGAP_ProjRunAnalysis || nCmdID == PkgCmdIDList.cmdidIntelGAP_FileRunAnalysis || nCmdID == PkgCmdIDList.cmdidIntelGAP_LoopRunAnalysis)
                     {
                         // The dialog page is disposed when the advisor call returns, so
                         // gapProvider must not keep it past ExecGap.

@@ -78,6 +78,33 @@ namespace Intel.Cpp.Resources {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Guided Analysis.
+        /// </summary>
+        internal static string GAP_Dialog_Title {
+            get {
+                return ResourceManager.GetString("GAP_Dialog_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The analysis build is done. The remarks are in the file &apos;{0}&apos;.
+        /// </summary>
+        internal static string GAP_End_File {
+            get {
+                return ResourceManager.GetString("GAP_End_File", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The analysis build is done. The remarks are in the build output.
+        /// </summary>
+        internal static string GAP_End_Output {
+            get {
+                return ResourceManager.GetString("GAP_End_Output", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         /// Analysis level values indicators
         /// </summary>
         internal static string GAP_Extreme {
@@ -92,6 +119,26 @@ namespace Intel.Cpp.Resources {
         internal static string Gap_File {
             get {
                 return ResourceManager.GetString("Gap_File", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This file is built with multi-file interprocedural optimization (/Qipo). The analysis may then report on code from other files or miss some of this file&apos;s code.
+        ///
+        ///Run the analysis anyway?.
+        /// </summary>
+        internal static string GAP_Ipo_Warning {
+            get {
+                return ResourceManager.GetString("GAP_Ipo_Warning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Analysis level:.
+        /// </summary>
+        internal static string GAP_Level {
+            get {
+                return ResourceManager.GetString("GAP_Level", resourceCulture);
             }
         }
         
@@ -132,6 +179,15 @@ namespace Intel.Cpp.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Send remarks to a file:.
+        /// </summary>
+        internal static string GAP_RemarksToFile {
+            get {
+                return ResourceManager.GetString("GAP_RemarksToFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         /// Detected gap values indicators
         /// </summary>
         internal static string Gap_Routine {
@@ -146,6 +202,24 @@ namespace Intel.Cpp.Resources {
         internal static string GAP_Simple {
             get {
                 return ResourceManager.GetString("GAP_Simple", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Suppress compiler warnings.
+        /// </summary>
+        internal static string GAP_SuppressCompilerWarn {
+            get {
+                return ResourceManager.GetString("GAP_SuppressCompilerWarn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Suppress remark IDs:.
+        /// </summary>
+        internal static string GAP_SuppressRemarkIds {
+            get {
+                return ResourceManager.GetString("GAP_SuppressRemarkIds", resourceCulture);
             }
         }
         

@@ -42,7 +42,7 @@ namespace Microsoft.VisualStudio.VCProjectEngine {
         }
 
         [DispId(808)]
-        object Configurations
+        IVCCollection Configurations
         {
             [MethodImpl(MethodImplOptions.InternalCall)]
             [DispId(808)]
