@@ -1,9 +1,10 @@
-// Stands in for Visual Studio: the COM type equivalence that lets Visual Studio's objects answer as
-// the package's own interop declarations. The package declares EnvDTE and VCProjectEngine types
-// locally ([TypeIdentifier]); the C# compiler hides such types from other assemblies and Mono has
-// no type equivalence, so each stand-in object gets a proxy type, emitted at run time, that
-// implements the package's interfaces with public members and forwards every call by name to the
-// stand-in object.
+// Stands in for Visual Studio: COM, which lets Visual Studio's objects answer as the package's
+// interfaces. The package declares its EnvDTE and VCProjectEngine types locally ([TypeIdentifier]):
+// the C# compiler hides such types from other assemblies and Mono has no type equivalence, so each
+// stand-in object gets a proxy type, emitted at run time, that implements the interfaces with
+// public members and forwards every call by name to the stand-in object, whose members nothing
+// calls are simply missing (NotImplementedException). The shell's interop interfaces are answered
+// the same way.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,10 +20,13 @@ namespace StandIn
     /// </summary>
     public abstract class Com
     {
+        internal const string VC = "Microsoft.VisualStudio.VCProjectEngine.";
+        internal const string SI = "Microsoft.VisualStudio.Shell.Interop.";
         private object proxy;
 
         /// <summary>
-        /// Full names of the package's interfaces this object implements.
+        /// Full names of the interfaces this object implements: the package's, or the interop
+        /// assembly's.
         /// </summary>
         protected abstract string Types { get; }
 
@@ -65,7 +69,7 @@ namespace StandIn
 
         public static Type Type(string fullName)
         {
-            return Package.GetType(fullName, true);
+            return Package.GetType(fullName) ?? typeof(Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget).Assembly.GetType(fullName, true);
         }
 
         internal static object Make(Com impl, string types)
@@ -82,7 +86,7 @@ namespace StandIn
 
         /// <summary>
         /// Calls the stand-in's public member of the same name: proxies come in as stand-in objects,
-        /// enums as their numbers; stand-in objects go out as their proxies.
+        /// enums as their numbers; stand-in objects go out as their proxies, and so do out values.
         /// </summary>
         public static object Call(Com impl, string name, object[] args)
         {
@@ -94,6 +98,10 @@ namespace StandIn
             try
             {
                 object result = method.Invoke(impl, args);
+                for (int i = 0; i < args.Length; i++)
+                {
+                    args[i] = args[i] is Com o ? o.Proxy : args[i];
+                }
                 return result is Com c ? c.Proxy : result;
             }
             catch (TargetInvocationException ex)
@@ -101,14 +109,6 @@ namespace StandIn
                 ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
                 throw;
             }
-        }
-
-        /// <summary>
-        /// The stand-in object behind a proxy the package handed back.
-        /// </summary>
-        public static T Of<T>(object proxy) where T : Com
-        {
-            return (proxy as ComProxy)?.Impl as T;
         }
 
         private static Type Emit(Type[] interfaces)
@@ -135,34 +135,50 @@ namespace StandIn
                 {
                     mb = methods[key] = tb.DefineMethod(m.Name, MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.NewSlot | (m.IsSpecialName ? MethodAttributes.SpecialName : 0), m.ReturnType, ps);
                     il = mb.GetILGenerator();
-                    il.Emit(OpCodes.Ldarg_0);
-                    il.Emit(OpCodes.Ldfld, typeof(ComProxy).GetField("Impl"));
-                    il.Emit(OpCodes.Ldstr, m.Name);
+                    LocalBuilder args = il.DeclareLocal(typeof(object[]));
                     il.Emit(OpCodes.Ldc_I4, ps.Length);
                     il.Emit(OpCodes.Newarr, typeof(object));
+                    il.Emit(OpCodes.Stloc, args);
                     for (int i = 0; i < ps.Length; i++)
                     {
-                        il.Emit(OpCodes.Dup);
+                        Type p = ps[i].IsByRef ? ps[i].GetElementType() : ps[i];
+                        il.Emit(OpCodes.Ldloc, args);
                         il.Emit(OpCodes.Ldc_I4, i);
                         il.Emit(OpCodes.Ldarg, i + 1);
-                        if (ps[i].IsValueType)
+                        if (ps[i].IsByRef)
                         {
-                            il.Emit(OpCodes.Box, ps[i]);
+                            il.Emit(OpCodes.Ldobj, p);
+                        }
+                        if (p.IsValueType)
+                        {
+                            il.Emit(OpCodes.Box, p);
                         }
                         il.Emit(OpCodes.Stelem_Ref);
                     }
+                    il.Emit(OpCodes.Ldarg_0);
+                    il.Emit(OpCodes.Ldfld, typeof(ComProxy).GetField("Impl"));
+                    il.Emit(OpCodes.Ldstr, m.Name);
+                    il.Emit(OpCodes.Ldloc, args);
                     il.Emit(OpCodes.Call, typeof(Bridge).GetMethod("Call"));
+                    for (int i = 0; i < ps.Length; i++)
+                    {
+                        if (ps[i].IsByRef)
+                        {
+                            il.Emit(OpCodes.Ldarg, i + 1);
+                            il.Emit(OpCodes.Ldloc, args);
+                            il.Emit(OpCodes.Ldc_I4, i);
+                            il.Emit(OpCodes.Ldelem_Ref);
+                            Unbox(il, ps[i].GetElementType());
+                            il.Emit(OpCodes.Stobj, ps[i].GetElementType());
+                        }
+                    }
                     if (m.ReturnType == typeof(void))
                     {
                         il.Emit(OpCodes.Pop);
                     }
-                    else if (m.ReturnType.IsValueType)
-                    {
-                        il.Emit(OpCodes.Unbox_Any, m.ReturnType);
-                    }
                     else
                     {
-                        il.Emit(OpCodes.Castclass, m.ReturnType);
+                        Unbox(il, m.ReturnType);
                     }
                     il.Emit(OpCodes.Ret);
                 }
@@ -185,6 +201,11 @@ namespace StandIn
                 }
             }
             return tb.CreateType();
+        }
+
+        private static void Unbox(ILGenerator il, Type type)
+        {
+            il.Emit(type.IsValueType ? OpCodes.Unbox_Any : OpCodes.Castclass, type);
         }
     }
 }

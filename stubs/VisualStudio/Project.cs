@@ -7,18 +7,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml;
 using System.Xml.Linq;
+using Microsoft.Build.Exceptions;
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace StandIn
 {
-    public sealed class VcxProject : Com, IVsHierarchy, IVsBuildPropertyStorage
+    public sealed class VcxProject : Com
     {
         internal static readonly XNamespace Ns = "http://schemas.microsoft.com/developer/msbuild/2003";
-        private const string VC = "Microsoft.VisualStudio.VCProjectEngine.";
-        private readonly XDocument doc;
+                private readonly XDocument doc;
         internal readonly VisualStudio Host;
 
         internal VcxProject(VisualStudio host, string path)
@@ -26,7 +26,7 @@ namespace StandIn
             Host = host;
             FullName = Path.GetFullPath(path);
             Name = Path.GetFileNameWithoutExtension(path);
-            doc = XDocument.Load(FullName);
+            doc = XDocument.Load(FullName, LoadOptions.SetLineInfo);
             Cfgs = doc.Descendants(Ns + "ProjectConfiguration").Select(e => new Cfg(this, (string)e.Element(Ns + "Configuration"), (string)e.Element(Ns + "Platform"))).ToList();
             Files = doc.Root.Elements(Ns + "ItemGroup").Elements()
                 .Where(e => e.Attribute("Include") != null && !new[] { "ProjectConfiguration", "ProjectReference", "Reference" }.Contains(e.Name.LocalName))
@@ -36,7 +36,7 @@ namespace StandIn
             Active = Cfgs.FirstOrDefault();
         }
 
-        protected override string Types => "EnvDTE.Project " + VC + "VCProject";
+        protected override string Types => "EnvDTE.Project " + VC + "VCProject " + SI + "IVsHierarchy " + SI + "IVsBuildPropertyStorage";
 
         public IReadOnlyList<Cfg> Cfgs { get; }
         public IReadOnlyList<FileNode> Files { get; }
@@ -63,11 +63,17 @@ namespace StandIn
 
         /// <summary>
         /// Whether an element applies to the configuration: its condition names it, or it has none.
-        /// With exact, only the configuration's own condition counts.
+        /// With exact, only the configuration's own condition counts. A condition with unbalanced
+        /// quotes makes the project file invalid, as MSBuild finds when it evaluates it.
         /// </summary>
-        internal static bool Is(XElement e, string cfg, bool exact = false)
+        internal bool Is(XElement e, string cfg, bool exact = false)
         {
             string c = (string)e.Attribute("Condition");
+            if (c != null && c.Count(x => x == '\'') % 2 != 0)
+            {
+                var at = (IXmlLineInfo)e;
+                throw new InvalidProjectFileException(string.Format("{0}({1},{2}): The condition {3} has unbalanced quotes.", FullName, at.LineNumber, at.LinePosition, c));
+            }
             return c == null ? !exact : c.Replace(" ", "") == Cond(cfg).Replace(" ", "");
         }
 
@@ -141,7 +147,7 @@ namespace StandIn
         /// Sets the value in the first parent (creating the element) or deletes it from all; with
         /// cfg, only the elements whose condition names that configuration.
         /// </summary>
-        private static void Write(IEnumerable<XElement> parents, string name, string value, string cfg = null)
+        private void Write(IEnumerable<XElement> parents, string name, string value, string cfg = null)
         {
             List<XElement> found = parents.Elements(Ns + name).Where(e => cfg == null || Is(e, cfg, true)).ToList();
             if (value == null)
@@ -160,7 +166,7 @@ namespace StandIn
 
         private FileNode Node(uint itemid) => itemid >= 1 && itemid <= Files.Count ? Files[(int)itemid - 1] : null;
 
-        int IVsHierarchy.GetProperty(uint itemid, int propid, out object pvar)
+        public int GetProperty(uint itemid, int propid, out object pvar)
         {
             pvar = null;
             FileNode file = Node(itemid);
@@ -179,48 +185,23 @@ namespace StandIn
                 case __VSHPROPID.VSHPROPID_NextSibling:
                     pvar = file != null && file.Id < Files.Count ? (int)file.Id + 1 : -1;
                     return VSConstants.S_OK;
-                case __VSHPROPID.VSHPROPID_Parent:
-                    pvar = file == null ? -1 : unchecked((int)VSConstants.VSITEMID_ROOT);
-                    return VSConstants.S_OK;
-                case __VSHPROPID.VSHPROPID_Name:
-                case __VSHPROPID.VSHPROPID_Caption:
-                    pvar = file?.Name ?? Name;
-                    return VSConstants.S_OK;
             }
             return VSConstants.DISP_E_MEMBERNOTFOUND;
         }
 
-        int IVsHierarchy.GetGuidProperty(uint itemid, int propid, out Guid pguid)
+        public int GetGuidProperty(uint itemid, int propid, out Guid pguid)
         {
             pguid = itemid == VSConstants.VSITEMID_ROOT ? VSConstants.UICONTEXT.VCProject_guid : VSConstants.GUID_ItemType_PhysicalFile;
             return propid == (int)__VSHPROPID.VSHPROPID_TypeGuid && (itemid == VSConstants.VSITEMID_ROOT || Node(itemid) != null) ? VSConstants.S_OK : VSConstants.DISP_E_MEMBERNOTFOUND;
         }
 
-        int IVsHierarchy.GetCanonicalName(uint itemid, out string pbstrName)
-        {
-            pbstrName = itemid == VSConstants.VSITEMID_ROOT ? FullName : Node(itemid)?.FullPath;
-            return pbstrName != null ? VSConstants.S_OK : VSConstants.E_INVALIDARG;
-        }
-
-        int IVsHierarchy.ParseCanonicalName(string pszName, out uint pitemid)
-        {
-            pitemid = Files.FirstOrDefault(f => string.Equals(f.FullPath, pszName, StringComparison.OrdinalIgnoreCase))?.Id ?? VSConstants.VSITEMID_NIL;
-            return pitemid != VSConstants.VSITEMID_NIL ? VSConstants.S_OK : VSConstants.E_FAIL;
-        }
-
-        int IVsBuildPropertyStorage.GetPropertyValue(string pszPropName, string pszConfigName, uint storage, out string pbstrPropValue)
+        public int GetPropertyValue(string pszPropName, string pszConfigName, uint storage, out string pbstrPropValue)
         {
             pbstrPropValue = General(pszConfigName, pszPropName);
             return VSConstants.S_OK;
         }
 
-        int IVsBuildPropertyStorage.SetPropertyValue(string pszPropName, string pszConfigName, uint storage, string pszPropValue)
-        {
-            SetGeneral(Cfgs.First(c => c.Name == pszConfigName), pszPropName, pszPropValue);
-            return VSConstants.S_OK;
-        }
-
-        int IVsBuildPropertyStorage.RemoveProperty(string pszPropName, string pszConfigName, uint storage)
+        public int RemoveProperty(string pszPropName, string pszConfigName, uint storage)
         {
             Cfg cfg = Cfgs.FirstOrDefault(c => c.Name == pszConfigName);
             if (cfg == null)
@@ -230,23 +211,6 @@ namespace StandIn
             SetGeneral(cfg, pszPropName, null);
             return VSConstants.S_OK;
         }
-
-        int IVsBuildPropertyStorage.GetItemAttribute(uint item, string pszAttributeName, out string pbstrAttributeValue) => throw new NotImplementedException();
-        int IVsBuildPropertyStorage.SetItemAttribute(uint item, string pszAttributeName, string pszAttributeValue) => throw new NotImplementedException();
-        int IVsHierarchy.SetSite(IServiceProvider psp) => throw new NotImplementedException();
-        int IVsHierarchy.GetSite(out IServiceProvider ppSP) => throw new NotImplementedException();
-        int IVsHierarchy.QueryClose(out int pfCanClose) => throw new NotImplementedException();
-        int IVsHierarchy.Close() => throw new NotImplementedException();
-        int IVsHierarchy.SetGuidProperty(uint itemid, int propid, ref Guid rguid) => throw new NotImplementedException();
-        int IVsHierarchy.SetProperty(uint itemid, int propid, object var) => throw new NotImplementedException();
-        int IVsHierarchy.GetNestedHierarchy(uint itemid, ref Guid iidHierarchyNested, out IntPtr ppHierarchyNested, out uint pitemidNested) => throw new NotImplementedException();
-        int IVsHierarchy.Unused0() => throw new NotImplementedException();
-        int IVsHierarchy.AdviseHierarchyEvents(IVsHierarchyEvents pEventSink, out uint pdwCookie) => throw new NotImplementedException();
-        int IVsHierarchy.UnadviseHierarchyEvents(uint dwCookie) => throw new NotImplementedException();
-        int IVsHierarchy.Unused1() => throw new NotImplementedException();
-        int IVsHierarchy.Unused2() => throw new NotImplementedException();
-        int IVsHierarchy.Unused3() => throw new NotImplementedException();
-        int IVsHierarchy.Unused4() => throw new NotImplementedException();
     }
 
     /// <summary>
@@ -266,7 +230,7 @@ namespace StandIn
             Rules = new Coll(new[] { new Props(this, null, true) }, c => "ConfigurationGeneral");
         }
 
-        protected override string Types => "EnvDTE.Configuration Microsoft.VisualStudio.VCProjectEngine.VCConfiguration";
+        protected override string Types => "EnvDTE.Configuration " + VC + "VCConfiguration";
 
         public string ConfigurationName { get; }
         public string PlatformName { get; }
@@ -276,7 +240,7 @@ namespace StandIn
         public Coll Rules { get; }
 
         /// <summary>
-        /// Expands $(Name) macros: the project's path and name, the configuration, and the
+        /// Expands $(Name) macros: the project's path, the configuration and platform, and the
         /// configuration's properties.
         /// </summary>
         public string Evaluate(string text)
@@ -286,8 +250,6 @@ namespace StandIn
                 switch (m.Groups[1].Value)
                 {
                     case "MSBuildProjectFullPath": return Project.FullName;
-                    case "MSBuildProjectDirectory": return Path.GetDirectoryName(Project.FullName);
-                    case "ProjectName": return Project.Name;
                     case "Configuration": return ConfigurationName;
                     case "Platform": return PlatformName;
                     default: return Project.General(Name, m.Groups[1].Value);
@@ -308,7 +270,7 @@ namespace StandIn
             Name = name;
         }
 
-        protected override string Types => "Microsoft.VisualStudio.VCProjectEngine.VCPlatform";
+        protected override string Types => VC + "VCPlatform";
 
         public string Name { get; }
     }
@@ -327,7 +289,7 @@ namespace StandIn
             this.key = key;
         }
 
-        protected override string Types => "Microsoft.VisualStudio.VCProjectEngine.IVCCollection";
+        protected override string Types => VC + "IVCCollection";
 
         public object Item(object index)
         {
@@ -354,7 +316,7 @@ namespace StandIn
             this.general = general;
         }
 
-        protected override string Types => (general ? "" : "Microsoft.VisualStudio.VCProjectEngine.VCCLCompilerTool ") + "Microsoft.VisualStudio.VCProjectEngine.IVCRulePropertyStorage";
+        protected override string Types => (general ? "" : VC + "VCCLCompilerTool ") + VC + "IVCRulePropertyStorage";
 
         public string GetUnevaluatedPropertyValue(string name) => general ? cfg.Project.General(cfg.Name, name) : file?.Get(name) ?? cfg.Project.ClCompile(cfg.Name, name);
 
@@ -394,7 +356,7 @@ namespace StandIn
             FileConfigurations = new Coll(project.Cfgs.Select(c => new FileCfg(this, c)).ToList(), c => ((FileCfg)c).Cfg.Name);
         }
 
-        protected override string Types => "EnvDTE.ProjectItem Microsoft.VisualStudio.VCProjectEngine.VCFile";
+        protected override string Types => "EnvDTE.ProjectItem " + VC + "VCFile";
 
         public object Object => this;
         public Coll FileConfigurations { get; }
@@ -430,14 +392,14 @@ namespace StandIn
             Tool = new Props(cfg, this, false);
         }
 
-        protected override string Types => "Microsoft.VisualStudio.VCProjectEngine.VCFileConfiguration";
+        protected override string Types => VC + "VCFileConfiguration";
 
         public Props Tool { get; }
 
         /// <summary>
         /// The file's own value for the configuration, else the configuration's.
         /// </summary>
-        internal string Get(string name) => File.Item.Elements(VcxProject.Ns + name).LastOrDefault(e => VcxProject.Is(e, Cfg.Name))?.Value ?? Cfg.Project.ClCompile(Cfg.Name, name);
+        internal string Get(string name) => File.Item.Elements(VcxProject.Ns + name).LastOrDefault(e => Cfg.Project.Is(e, Cfg.Name))?.Value ?? Cfg.Project.ClCompile(Cfg.Name, name);
     }
 
     public sealed class CfgManager : Com
@@ -454,13 +416,6 @@ namespace StandIn
         public object ConfigurationRowNames => project.Cfgs.Select(c => c.ConfigurationName).Distinct().ToArray();
         public object PlatformNames => project.Cfgs.Select(c => c.PlatformName).Distinct().ToArray();
         public Cfg ActiveConfiguration => project.Active;
-
-        public Cfg Item(object index, string platform)
-        {
-            return index is int i ? project.Cfgs.ElementAtOrDefault(i - 1) : project.Cfgs.FirstOrDefault(c => c.ConfigurationName == (string)index && (string.IsNullOrEmpty(platform) || c.PlatformName == platform));
-        }
-
-        public IEnumerator GetEnumerator() => Each(project.Cfgs);
     }
 
     /// <summary>
@@ -470,7 +425,7 @@ namespace StandIn
     {
         private readonly List<Delegate> handlers = new List<Delegate>();
 
-        protected override string Types => "Microsoft.VisualStudio.VCProjectEngine.VCProjectEngine Microsoft.VisualStudio.VCProjectEngine.VCProjectEngineEvents";
+        protected override string Types => VC + "VCProjectEngine " + VC + "VCProjectEngineEvents";
 
         public object Events => this;
 

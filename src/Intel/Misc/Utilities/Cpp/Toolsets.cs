@@ -160,16 +160,13 @@ namespace Intel.Misc.Utilities.Cpp
         }
 
         /// <summary>
-        /// Whether a switch to the toolset can be offered: the name is not empty and, for a vendor
-        /// toolset, it is installed for some platform (only Android platforms with androidOnly).
+        /// Whether a switch to the toolset can be offered: a vendor toolset must be installed for
+        /// some platform (only Android platforms with androidOnly). An empty name is the vendor
+        /// default when none is installed: the switch is offered, and running it tells the user so.
         /// </summary>
         public static bool ToolsetEnabled(string toolset, bool androidOnly)
         {
-            if (String.IsNullOrEmpty(toolset))
-            {
-                return false;
-            }
-            return !IsIntelToolset(toolset) ||
+            return String.IsNullOrEmpty(toolset) || !IsIntelToolset(toolset) ||
                 (androidOnly ? AndroidPlatforms : WindowsPlatforms.Concat(AndroidPlatforms)).Any(p => RegLoader.GetIntelToolsets(p).Contains(toolset));
         }
 
