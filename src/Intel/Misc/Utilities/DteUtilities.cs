@@ -35,23 +35,16 @@ namespace Intel.Misc.Utilities
         {
             get
             {
-                IVsMonitorSelection monitor = MonitorSelection;
-                if (monitor == null)
+                if (MonitorSelection == null)
                 {
                     return null;
                 }
                 Collection<IVsHierarchy> result = new Collection<IVsHierarchy>();
-                IntPtr hierPtr, containerPtr;
-                uint itemId;
-                IVsMultiItemSelect multiSelect;
-                if (ErrorHandler.Failed(monitor.GetCurrentSelection(out hierPtr, out itemId, out multiSelect, out containerPtr)))
-                {
-                    return result;
-                }
-                IVsHierarchy common = TakeObject(hierPtr) as IVsHierarchy;
-                TakeObject(containerPtr);
-                uint count;
+                uint itemId, count;
                 int single;
+                IVsMultiItemSelect multiSelect;
+                object container;
+                IVsHierarchy common = CurrentSelection(out itemId, out multiSelect, out container);
                 if (multiSelect != null && ErrorHandler.Succeeded(multiSelect.GetSelectionInfo(out count, out single)) && count > 0)
                 {
                     VSITEMSELECTION[] items = new VSITEMSELECTION[count];
@@ -81,20 +74,10 @@ namespace Intel.Misc.Utilities
         /// </summary>
         public static IVsHierarchy GetSelectedHierarchy(ref uint itemId)
         {
-            IVsMonitorSelection monitor = MonitorSelection;
-            if (monitor == null)
-            {
-                return null;
-            }
-            IntPtr hierPtr, containerPtr;
             uint selectedId;
             IVsMultiItemSelect multiSelect;
-            if (ErrorHandler.Failed(monitor.GetCurrentSelection(out hierPtr, out selectedId, out multiSelect, out containerPtr)))
-            {
-                return null;
-            }
-            IVsHierarchy hier = TakeObject(hierPtr) as IVsHierarchy;
-            TakeObject(containerPtr);
+            object container;
+            IVsHierarchy hier = CurrentSelection(out selectedId, out multiSelect, out container);
             if (hier != null)
             {
                 itemId = (multiSelect != null || selectedId == VSConstants.VSITEMID_SELECTION) ? VSConstants.VSITEMID_ROOT : selectedId;
@@ -109,17 +92,31 @@ namespace Intel.Misc.Utilities
         {
             get
             {
-                IVsMonitorSelection monitor = MonitorSelection;
-                IntPtr hierPtr, containerPtr;
                 uint itemId;
                 IVsMultiItemSelect multiSelect;
-                if (monitor == null || ErrorHandler.Failed(monitor.GetCurrentSelection(out hierPtr, out itemId, out multiSelect, out containerPtr)))
-                {
-                    return null;
-                }
-                TakeObject(hierPtr);
-                return TakeObject(containerPtr);
+                object container;
+                CurrentSelection(out itemId, out multiSelect, out container);
+                return container;
             }
+        }
+
+        /// <summary>
+        /// The shell's current selection: its hierarchy (null when none or not in one), item id,
+        /// multi-selection and selection container.
+        /// </summary>
+        private static IVsHierarchy CurrentSelection(out uint itemId, out IVsMultiItemSelect multiSelect, out object container)
+        {
+            IntPtr hierPtr, containerPtr;
+            IVsMonitorSelection monitor = MonitorSelection;
+            if (monitor == null || ErrorHandler.Failed(monitor.GetCurrentSelection(out hierPtr, out itemId, out multiSelect, out containerPtr)))
+            {
+                itemId = 0;
+                multiSelect = null;
+                container = null;
+                return null;
+            }
+            container = TakeObject(containerPtr);
+            return TakeObject(hierPtr) as IVsHierarchy;
         }
 
         /// <summary>
