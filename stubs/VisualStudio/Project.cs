@@ -18,7 +18,7 @@ namespace StandIn
     public sealed class VcxProject : Com
     {
         internal static readonly XNamespace Ns = "http://schemas.microsoft.com/developer/msbuild/2003";
-                private readonly XDocument doc;
+        private readonly XDocument doc;
         internal readonly VisualStudio Host;
 
         internal VcxProject(VisualStudio host, string path)
