@@ -46,9 +46,9 @@ namespace Intel.Cpp.Tests
                 Assert.True(host.Query("cmdidUpgradeProject").Enabled);
                 Assert.Equal(VSConstants.S_OK, host.Run("cmdidUpgradeProject", Host.Ok));
 
-                Assert.Contains("Intel C++ Compiler 2021", host.Shown.Single());
-                Assert.Equal("Intel C++ Compiler 2021", host.Toolset("Debug|Win32"));
-                Assert.Equal("Intel C++ Compiler 2021", host.Toolset("Release|x64"));
+                Assert.Contains("ICX 2021", host.Shown.Single());
+                Assert.Equal("ICX 2021", host.Toolset("Debug|Win32"));
+                Assert.Equal("ICX 2021", host.Toolset("Release|x64"));
                 Assert.Contains("'Win32' successfully changed to Intel", host.Vs.OutputText);
                 Assert.Contains("'x64' successfully changed to Intel", host.Vs.OutputText);
             }
@@ -148,7 +148,7 @@ namespace Intel.Cpp.Tests
                 Assert.Equal("Release|x64", build.Configuration);
                 Assert.Equal("GAPProjOptions", build.Property);
                 Assert.Equal("/Qguide=2<?>/Qdiag-disable:30534<?>/W0<?>/Qguide-file:\"r.txt\"<?>", build.Value);
-                Assert.StartsWith("GapEndDialog", host.Shown.Last());
+                Assert.Matches("^GapEndDialog: .*'r.txt'", host.Shown.Last());
             }
         }
 

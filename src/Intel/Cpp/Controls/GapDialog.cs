@@ -6,14 +6,17 @@ using Intel.Cpp.Misc;
 namespace Intel.Cpp.Controls
 {
     /// <summary>
-    /// Asks for the options of one analysis run, starting from the options page's values; the
-    /// choice is read from the properties after OK and is not written back to the page.
+    /// Asks for the options of one analysis run, starting from the options page's values; on OK
+    /// the choice is written back to the page in memory, so the end dialog names its remarks file.
     /// </summary>
     public class GapDialog : Form
     {
+        private readonly GAPPage page;
+
         public GapDialog(GAPPage page, string scope)
         {
             InitializeComponent();
+            this.page = page;
             lblScope.Text = scope;
             comboBoxLevel.SelectedIndex = (int)page.GapLevel;
             textBoxMessageIds.Text = page.GapSuppressRemarkIds;
@@ -54,6 +57,17 @@ namespace Intel.Cpp.Controls
         private void checkBoxRemarksToFile_CheckedChanged(object sender, EventArgs e)
         {
             textBoxRemarksFile.Enabled = checkBoxRemarksToFile.Checked;
+        }
+
+        private void GapDialog_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            if (DialogResult != DialogResult.OK)
+                return;
+            page.GapLevel = GapLevel;
+            page.GapSuppressRemarkIds = MessageIds;
+            page.SuppressCompilerWarn = SuppressCompilerWarn;
+            page.SendRemarksToFile = SendRemarksToFile;
+            page.RemarksFile = RemarksFile;
         }
 
         #region Windows Form Designer generated code
@@ -141,6 +155,7 @@ namespace Intel.Cpp.Controls
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
             this.Text = Resources.Resources.GAP_Dialog_Title;
+            this.FormClosed += new FormClosedEventHandler(this.GapDialog_FormClosed);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
