@@ -14,7 +14,7 @@ namespace Intel.Cpp.Tests
     /// </summary>
     public sealed class Host : IDisposable
     {
-        public const string Vendor = "Intel C++ Compiler 19.1";
+        public const string Vendor = "ICL 19.1";
         public readonly VisualStudio Vs;
         public readonly List<string> Shown = new List<string>();
         private readonly string dir = Path.Combine(Path.GetTempPath(), "pkg-test-" + Guid.NewGuid().ToString("N"));

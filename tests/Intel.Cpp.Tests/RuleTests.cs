@@ -16,17 +16,17 @@ namespace Intel.Cpp.Tests
     /// </summary>
     public class RuleTests
     {
-        private const string Only18OnIA32 = "[HKEY_LOCAL_MACHINE\\Software\\Intel\\Suites\\18.0\\C++\\VS16\\IA32]\n\"PlatformToolset\"=\"Intel C++ Compiler 18.0\"\n";
+        private const string Only18OnIA32 = "[HKEY_LOCAL_MACHINE\\Software\\Intel\\Suites\\18.0\\C++\\VS16\\IA32]\n\"PlatformToolset\"=\"ICL 18.0\"\n";
 
         [Fact]
         public void DefaultToolsetsFollowWhatIsInstalled()
         {
             using (new Host())
             {
-                Assert.Equal("Intel C++ Compiler 2021", Toolsets.DefaultIntelPlatformToolset);
+                Assert.Equal("ICX 2021", Toolsets.DefaultIntelPlatformToolset);
                 Assert.Equal("v142", Toolsets.DefaultVCPlatformToolset);
                 VisualStudio.InstallToolsets(Only18OnIA32);
-                Assert.Equal("Intel C++ Compiler 18.0", Toolsets.DefaultIntelPlatformToolset);
+                Assert.Equal("ICL 18.0", Toolsets.DefaultIntelPlatformToolset);
                 VisualStudio.RemoveToolsets(Only18OnIA32);
                 Assert.Equal("", Toolsets.DefaultIntelPlatformToolset);
             }
@@ -40,13 +40,13 @@ namespace Intel.Cpp.Tests
                 Assert.True(Toolsets.ToolsetIsValid(Host.Vendor, "x64", true, false));
                 Assert.True(Toolsets.ToolsetIsValid(Host.Vendor, "x86", true, true));
                 Assert.False(Toolsets.ToolsetIsValid(Host.Vendor, "ARM", true, true));
-                Assert.False(Toolsets.ToolsetIsValid("Intel C++ Compiler 2021", "Win32", true, false));
-                Assert.True(Toolsets.ToolsetIsValid("Intel C++ Compiler 2021", "Win32", false, false));
-                Assert.False(Toolsets.ToolsetIsValid("Intel C++ Compiler 18.0", "x64", false, true));
+                Assert.False(Toolsets.ToolsetIsValid("ICX 2021", "Win32", true, false));
+                Assert.True(Toolsets.ToolsetIsValid("ICX 2021", "Win32", false, false));
+                Assert.False(Toolsets.ToolsetIsValid("ICL 18.0", "x64", false, true));
                 Assert.False(Toolsets.ToolsetIsValid("v142", "x64", false, true));
                 Assert.False(Toolsets.ToolsetIsValid("Gcc_4_9", "x86", false, false));
                 Assert.True(Toolsets.ToolsetIsValid("Gcc_4_9", "x86", false, true));
-                Assert.False(Toolsets.ToolsetEnabled("Intel C++ Compiler 19.0", false));
+                Assert.False(Toolsets.ToolsetEnabled("ICL 19.0", false));
                 Assert.True(Toolsets.ToolsetEnabled(Host.Vendor, false));
             }
         }
@@ -212,7 +212,7 @@ namespace Intel.Cpp.Tests
                     return DialogResult.OK;
                 });
 
-                Assert.Equal("Intel C++ Compiler 18.0", host.Toolset("Debug|Win32"));
+                Assert.Equal("ICL 18.0", host.Toolset("Debug|Win32"));
                 Assert.Equal("v142", host.Toolset("Debug|x64"));
                 Assert.Contains("'Win32' successfully changed to Intel", host.Vs.OutputText);
                 Assert.Contains("update failed for platform 'x64'", host.Vs.OutputText);
@@ -227,7 +227,7 @@ namespace Intel.Cpp.Tests
                 VisualStudio.InstallToolsets(Only18OnIA32);
                 host.Run("cmdidUpgradeProject", Host.Ok);
 
-                Assert.Equal("Intel C++ Compiler 18.0", host.Toolset("Debug|Win32"));
+                Assert.Equal("ICL 18.0", host.Toolset("Debug|Win32"));
                 Assert.Equal("v142", host.Toolset("Debug|x64"));
                 Assert.Contains("update failed for platform 'x64'", host.Vs.OutputText);
             }
@@ -238,7 +238,7 @@ namespace Intel.Cpp.Tests
         {
             using (var host = new Host(new[] { "Debug|x64:v142:Application:OffloadArch=OffloadMIC;WarningLevel=Level5", "Release|x64:v142:Application:OffloadArch=OffloadMIC" }))
             {
-                host.SetGeneral("Debug|x64", "PlatformToolset", "Intel C++ Compiler 18.0");
+                host.SetGeneral("Debug|x64", "PlatformToolset", "ICL 18.0");
                 host.SetGeneral("Release|x64", "PlatformToolset", Host.Vendor);
 
                 Assert.Equal("", host.Cl("Debug|x64", "OffloadArch"));

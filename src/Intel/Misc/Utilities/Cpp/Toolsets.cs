@@ -31,16 +31,16 @@ namespace Intel.Misc.Utilities.Cpp
             ICX_2021,
         }
 
-        private const string IcxToolsetName = "Intel C++ Compiler 2021";
+        private const string IcxToolsetName = "ICX 2021";
 
         /// <summary>
         /// The vendor's classic (ICL) toolsets and their names, oldest first.
         /// </summary>
         public static readonly IReadOnlyDictionary<EToolsetType, string> IntelIclToolsetsMap = new SortedDictionary<EToolsetType, string>
         {
-            { EToolsetType.ICL_18_0, "Intel C++ Compiler 18.0" },
-            { EToolsetType.ICL_19_0, "Intel C++ Compiler 19.0" },
-            { EToolsetType.ICL_19_1, "Intel C++ Compiler 19.1" },
+            { EToolsetType.ICL_18_0, "ICL 18.0" },
+            { EToolsetType.ICL_19_0, "ICL 19.0" },
+            { EToolsetType.ICL_19_1, "ICL 19.1" },
         };
 
         /// <summary>
