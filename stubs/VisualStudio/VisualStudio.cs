@@ -271,7 +271,7 @@ namespace StandIn
 
         /// <summary>
         /// The services of the shell: the automation root (SDTE, DTE), the solution, the selection,
-        /// the resource manager, the command router and help.
+        /// the resource manager, the priority command target registration and help.
         /// </summary>
         public object GetService(Type serviceType)
         {
@@ -279,8 +279,8 @@ namespace StandIn
             {
                 return Dte.Instance.Proxy;
             }
-            var services = new[] { typeof(SVsSolution), typeof(SVsShellMonitorSelection), typeof(SVsResourceManager), typeof(SVsHelp) };
-            return services.Contains(serviceType) || serviceType.IsInstanceOfType(shell.Proxy) ? shell.Proxy : null;
+            var services = new[] { typeof(SVsSolution), typeof(SVsShellMonitorSelection), typeof(SVsResourceManager), typeof(SVsHelp), typeof(SVsRegisterPriorityCommandTarget) };
+            return services.Contains(serviceType) ? shell.Proxy : null;
         }
 
         internal Pane Pane(string name)

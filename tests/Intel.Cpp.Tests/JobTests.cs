@@ -167,6 +167,15 @@ namespace Intel.Cpp.Tests
                 Assert.Equal("true", host.Cl("Debug|Win32", "UseMSVC", "b.cpp"));
                 Assert.Equal("NotUsing", host.Cl("Debug|Win32", "PrecompiledHeader", "a.cpp"));
                 Assert.Equal("Create", host.Cl("Debug|Win32", "PrecompiledHeader", "stdafx.cpp"));
+                Assert.False(host.Query("cmdidUseIntelCompilerDialog").Visible);
+            }
+            using (var host = new Host(new[] { "Debug|x86:" + Host.Vendor + ":Application" }, new[] { "a.cpp:UseMSVC=true" }, applicationType: "Android"))
+            {
+                host.Vs.SelectFiles("a.cpp");
+                host.Run("cmdidUseIntelCompilerDialogAndroid", Host.Ok);
+
+                Assert.Equal("false", host.Cl("Debug|x86", "UseMSVC", "a.cpp"));
+                Assert.Equal(Host.Vendor, host.Toolset("Debug|x86"));
             }
         }
 

@@ -149,7 +149,7 @@ namespace Intel.Cpp.Tests
         [Fact]
         public void ConversionMenuIsOfferedForFilesTheTargetCompilerDoesNotBuildYet()
         {
-            using (var host = new Host(files: new[] { "a.cpp", "b.cpp:UseMSVC=false" }))
+            using (var host = new Host(files: new[] { "a.cpp", "b.cpp:UseMSVC=true" }))
             {
                 host.Vs.SelectFiles("a.cpp");
                 Assert.False(host.Query("cmdidUseIntelCompilerDialog").Visible);
@@ -161,7 +161,7 @@ namespace Intel.Cpp.Tests
                 host.Vs.SelectProject();
                 Assert.False(host.Query("cmdidUseMSVCCompilerDialog").Visible);
             }
-            using (var host = new Host(new[] { "Debug|x86:" + Host.Vendor + ":Application" }, new[] { "a.cpp:UseMSVC=false" }, applicationType: "Android"))
+            using (var host = new Host(new[] { "Debug|x86:" + Host.Vendor + ":Application" }, new[] { "a.cpp:UseMSVC=true" }, applicationType: "Android"))
             {
                 host.Vs.SelectFiles("a.cpp");
                 Assert.True(host.Query("cmdidUseIntelCompilerDialogAndroid").Enabled);
@@ -172,12 +172,12 @@ namespace Intel.Cpp.Tests
         [Fact]
         public void ConversionToVisualCppTakesOnlyTheFilesNotOnItAndKeepsTheToolsetWhileOneIs()
         {
-            using (var host = new Host(files: new[] { "a.cpp:UseMSVC=false", "b.cpp", "stdafx.cpp:PrecompiledHeader=Create" }))
+            using (var host = new Host(files: new[] { "a.cpp:UseMSVC=true", "b.cpp", "c.cpp:UseMSVC=false", "stdafx.cpp:PrecompiledHeader=Create" }))
             {
                 host.Vs.SelectFiles("a.cpp", "b.cpp");
                 host.Run("cmdidUseMSVCCompilerDialog", Host.Ok);
 
-                Assert.Equal("false", host.Cl("Release|x64", "UseMSVC", "a.cpp"));
+                Assert.Equal("", host.Cl("Release|x64", "PrecompiledHeader", "a.cpp"));
                 Assert.Equal("true", host.Cl("Release|x64", "UseMSVC", "b.cpp"));
                 Assert.Equal("Use", host.Cl("Release|x64", "PrecompiledHeader", "b.cpp"));
                 Assert.Equal(Host.Vendor, host.Toolset("Release|x64"));
@@ -234,7 +234,7 @@ namespace Intel.Cpp.Tests
         }
 
         [Fact]
-        public void CleanUpRemovesOffloadMicFor18AndKeepsVendorSettings()
+        public void CleanUpRemovesOffloadMicFrom18OnAndKeepsVendorSettings()
         {
             using (var host = new Host(new[] { "Debug|x64:v142:Application:OffloadArch=OffloadMIC;WarningLevel=Level5", "Release|x64:v142:Application:OffloadArch=OffloadMIC" }))
             {
@@ -243,7 +243,7 @@ namespace Intel.Cpp.Tests
 
                 Assert.Equal("", host.Cl("Debug|x64", "OffloadArch"));
                 Assert.Equal("Level5", host.Cl("Debug|x64", "WarningLevel"));
-                Assert.Equal("OffloadMIC", host.Cl("Release|x64", "OffloadArch"));
+                Assert.Equal("", host.Cl("Release|x64", "OffloadArch"));
             }
         }
 

@@ -235,8 +235,6 @@ namespace Intel.Cpp
                         gapEnd.ShowDialog();
                 }
             }
-
-            gap_page.Dispose();
         }
 
         /// <summary>

@@ -167,8 +167,8 @@ namespace Intel.Cpp
                         if (rule != null)
                         {
                             // Reading can throw ProjectException. The catch runs
-                            // WorkaroundForConnect541108OnFile and reacquires the storage, and the
-                            // method then returns null.
+                            // WorkaroundForConnect541108OnFile, reacquires the storage and reads
+                            // once more.
                             try
                             {
                                 // otherwise URI is null and it fails, see Connect541108
@@ -180,6 +180,7 @@ namespace Intel.Cpp
                                 WorkaroundForConnect541108OnFile(vcFile, fullCfgName);
 
                                 rule = vcFileConfig.Tool as IVCRulePropertyStorage;
+                                return rule.GetUnevaluatedPropertyValue(propertyName);
                             }
                         }
                     }
@@ -443,10 +444,10 @@ namespace Intel.Cpp
                                 compilerTool = vcFileConfig.Tool;
                                 usemsvcStrValue = compilerTool.GetUnevaluatedPropertyValue("UseMSVC");
                             }
-                            // The flag becomes true only when the file's UseMSVC is "false", and
+                            // The flag becomes true only when the file's UseMSVC is "true", and
                             // it is only evaluated when the active toolset is an Intel one. Under
                             // any other toolset it stays false.
-                            if (string.Equals(usemsvcStrValue, "false", StringComparison.OrdinalIgnoreCase))
+                            if (string.Equals(usemsvcStrValue, "true", StringComparison.OrdinalIgnoreCase))
                             {
                                 bUseMSVCCompilerForFile = true;
                             }
@@ -560,6 +561,11 @@ namespace Intel.Cpp
                 return false;
             }
             hierarchy = Marshal.GetObjectForIUnknown(parentHierPtr) as IVsHierarchy;
+            Marshal.Release(parentHierPtr);
+            if (selContainerPtr != IntPtr.Zero)
+            {
+                Marshal.Release(selContainerPtr);
+            }
             if (hierarchy == null)
             {
                 return false;

@@ -65,7 +65,7 @@ namespace Intel.Cpp
             //Register for the global events. This is a workaround to monitor item properties changes.
             dte = await GetServiceAsync(typeof(SDTE)) as DTE2;
 
-            IOleCommandTarget vsCmdTarget = this.GetService(typeof(IOleCommandTarget)) as IOleCommandTarget;
+            object vsCmdTarget = this.GetService(typeof(SVsRegisterPriorityCommandTarget));
             if (vsCmdTarget != null)
             {
                 rpcTarget = vsCmdTarget as IVsRegisterPriorityCommandTarget;
@@ -190,9 +190,9 @@ namespace Intel.Cpp
                 {
                     if (nCmdID == PkgCmdIDList.cmdidIntelGAP_ProjRunAnalysis || nCmdID == PkgCmdIDList.cmdidIntelGAP_FileRunAnalysis || nCmdID == PkgCmdIDList.cmdidIntelGAP_LoopRunAnalysis)
                     {
-                        // The dialog page is disposed when the advisor call returns, so
-                        // gapProvider must not keep it past ExecGap.
-                        using (GAPPage page = (GAPPage)GetDialogPage(typeof(GAPPage)))
+                        // The package keeps its options page; the advisor call uses it and
+                        // leaves it to the package.
+                        GAPPage page = (GAPPage)GetDialogPage(typeof(GAPPage));
                         {
                             Cursor.Current = Cursors.WaitCursor;
                             GapProvider gapProvider = new GapProvider();
@@ -219,17 +219,17 @@ namespace Intel.Cpp
                         {
                             //to filter out UWP title in the Use IntelCpp for selected file(s) for Android
                             bool isAndroidTarget = Toolsets.IsAndroidTargetProject(hier.IVsHierarchyToProject());
-                            using (UseIntelCppFileDialog dialog = new UseIntelCppFileDialog(projectname, toolsetList, (int)nCmdID, isAndroidTarget))
+                            using (UseIntelCppFileDialog dialog = new UseIntelCppFileDialog(projectname, toolsetList, (int)(nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialogAndroid ? PkgCmdIDList.cmdidUseIntelCompilerDialog : nCmdID), isAndroidTarget))
                             {
                                 try
                                 {
                                     Cursor.Current = Cursors.WaitCursor;
                                     if (dialog.ShowDialog() == DialogResult.OK)
                                     {
-                                        // Both the MSVC and the Android command IDs fall into the
-                                        // else branch and are handled by
+                                        // The vendor and the Android vendor command IDs are handled
+                                        // by SetFilesToUseIntelCompiler, the MSVC one by
                                         // SetFilesToUseMSVCCompiler.
-                                        if (nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialog)
+                                        if (nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialog || nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialogAndroid)
                                         {
                                             HierUtils.SetFilesToUseIntelCompiler(hier, dialog.IsActiveConfigurationOnly, dialog.SelectedToolsetName, itemIdArray);
                                         }
@@ -457,9 +457,8 @@ namespace Intel.Cpp
 
         private void CheckOffloadArchUnsupportedValue(string platformToolsetValue, VCConfiguration vcConfig)
         {
-            // The check matches any toolset name containing "18.0". Other vendor versions keep
-            // their OffloadArch value.
-            if(platformToolsetValue.Contains("18.0"))
+            // The check matches every vendor toolset from 18.0 (2018) on.
+            if(Toolsets.GetToolsetTypeByName(platformToolsetValue) >= Toolsets.EToolsetType.ICL_18_0)
             {
                 IVCRulePropertyStorage vcClRulePropertyStorage = GetClRulePropertyStorage(vcConfig);
                 if(vcClRulePropertyStorage==null)

@@ -6,7 +6,8 @@ namespace Intel.Cpp
 {
     /// <summary>
     /// Command ids of the three command sets in GuidList. The file conversion ids equal the
-    /// dialog's CONVERT_TO_* codes, since Exec passes the id on as the conversion target.
+    /// dialog's CONVERT_TO_* codes, since Exec passes the id on as the conversion target (the
+    /// Android one as the vendor one).
     /// </summary>
     static class PkgCmdIDList
     {
