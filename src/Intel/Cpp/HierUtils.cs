@@ -560,12 +560,8 @@ namespace Intel.Cpp
                 hierarchy = null;
                 return false;
             }
-            hierarchy = Marshal.GetObjectForIUnknown(parentHierPtr) as IVsHierarchy;
-            Marshal.Release(parentHierPtr);
-            if (selContainerPtr != IntPtr.Zero)
-            {
-                Marshal.Release(selContainerPtr);
-            }
+            hierarchy = DteUtilities.TakeObject(parentHierPtr) as IVsHierarchy;
+            DteUtilities.TakeObject(selContainerPtr);
             if (hierarchy == null)
             {
                 return false;

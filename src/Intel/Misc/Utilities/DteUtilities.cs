@@ -123,7 +123,7 @@ namespace Intel.Misc.Utilities
         /// The object behind an interface pointer the shell handed over, releasing the pointer;
         /// null for IntPtr.Zero.
         /// </summary>
-        private static object TakeObject(IntPtr pointer)
+        internal static object TakeObject(IntPtr pointer)
         {
             if (pointer == IntPtr.Zero)
             {
