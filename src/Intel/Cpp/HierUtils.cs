@@ -116,11 +116,11 @@ namespace Intel.Cpp
                     return itemInfo;
                 }
 
-                string optyVal = GetCompilerFilePropertyValue(file, activeFullCfg, "InterproceduralOptimization");
-                itemInfo.UseFileIpo = (optyVal == "MultiFile");
+                string ipoVal = GetCompilerFilePropertyValue(file, activeFullCfg, "InterproceduralOptimization");
+                itemInfo.UseFileIpo = (ipoVal == "MultiFile");
 
-                string enableIntrinsicsVal = GetCompilerFilePropertyValue(file, activeFullCfg, "Optimization");
-                itemInfo.OptimizationOn = enableIntrinsicsVal != "Disabled" && enableIntrinsicsVal != "MinSpace";
+                string optimizationVal = GetCompilerFilePropertyValue(file, activeFullCfg, "Optimization");
+                itemInfo.OptimizationOn = optimizationVal != "Disabled" && optimizationVal != "MinSpace";
 
                 string compilerString = GetCompilerFilePropertyValue(file, activeFullCfg, "UseMSVC");
                 // Only the exact lower-case string "true" counts. Other spellings, and a null from
@@ -328,8 +328,8 @@ namespace Intel.Cpp
 
         internal static int BuildWithProperty(bldActionTypes actionType, string propertyName, string propertyValue, IVCBuildCompleteCallback callback)
         {
-            bool onlyOne = false;
-            var selectedProjects = DteUtilities.GetSelectedProjects(true /* forPropertyChange */, ref onlyOne);
+            bool skipped = false;
+            var selectedProjects = DteUtilities.GetSelectedProjects(true /* forPropertyChange */, ref skipped);
             // Exactly one selected project is required. A selection of zero projects or several
             // projects fails.
             if (selectedProjects == null || selectedProjects.Count != 1)
@@ -1003,7 +1003,7 @@ namespace Intel.Cpp
             }
             foreach (KeyValuePair<string, bool> kvp in changedCfgs)
             {
-                bool hasMsvcBuiltings = false;
+                bool hasIntelCompiledFiles = false;
 
                 // go through vc files for cfg
                 foreach (VCFile vcFile in vcFiles)
@@ -1037,7 +1037,7 @@ namespace Intel.Cpp
                         // to skip the toolset reset below. The scan stops at the first such file.
                         if (string.Equals(usemsvcStrValue, "false", StringComparison.OrdinalIgnoreCase))
                         {
-                            hasMsvcBuiltings = true;
+                            hasIntelCompiledFiles = true;
                             break;
                         }
                     }
@@ -1047,9 +1047,9 @@ namespace Intel.Cpp
                     }
                 }
 
-                // did not find any files with msvc builtins: call platform toolset setting method again
+                // did not find any files built with the Intel compiler: call platform toolset setting method again
                 // for pcs2.0, this call forces to clean up settings (we do not expect to have C/C++ mixed projects here)
-                if (!hasMsvcBuiltings)
+                if (!hasIntelCompiledFiles)
                 {
                     // get internal project
                     Project project = DteUtilities.IVsHierarchyToProject(hierarchy);

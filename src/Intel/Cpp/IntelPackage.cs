@@ -107,7 +107,7 @@ namespace Intel.Cpp
                                 {
                                     return VSConstants.E_FAIL;
                                 }
-                                bool negative = false;
+                                bool skipped = false;
                                 // Only the first selected hierarchy decides whether the Android
                                 // wording is used. A mixed selection is treated like its first
                                 // project.
@@ -121,7 +121,7 @@ namespace Intel.Cpp
                                 // project's active configuration, and nothing is changed.
                                 if (String.IsNullOrEmpty(platformToolsetValue)) // no Intel(R) toolset is installed
                                 {
-                                    IList<ProjectEx> list = DteUtilities.GetSelectedProjects(true, ref negative);
+                                    IList<ProjectEx> list = DteUtilities.GetSelectedProjects(true, ref skipped);
                                     if (list == null || list.Count == 0)
                                     {
                                         return VSConstants.E_FAIL;
@@ -206,20 +206,20 @@ namespace Intel.Cpp
                 {
                     if (nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialog || nCmdID == PkgCmdIDList.cmdidUseMSVCCompilerDialog || nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialogAndroid)
                     {
-                        string projectname = "";
+                        string activePlatformName = "";
                         IVsHierarchy hier;
                         Collection<uint> itemIdArray = new Collection<uint>();
-                        Collection<string> toolsetList = new Collection<string>();
-                        // The true argument asks for the full item list and toolset names needed
+                        Collection<string> availablePlatforms = new Collection<string>();
+                        // The true argument asks for the full item list and platform names needed
                         // to fill the dialog. QueryStatus passes false because it only needs a yes
                         // or no answer.
-                        HierUtils.GetFileConversionMenuItemInfo(out hier, ref itemIdArray, ref projectname, ref toolsetList, true, (int)nCmdID);
+                        HierUtils.GetFileConversionMenuItemInfo(out hier, ref itemIdArray, ref activePlatformName, ref availablePlatforms, true, (int)nCmdID);
 
                         if (hier != null)
                         {
                             //to filter out UWP title in the Use IntelCpp for selected file(s) for Android
                             bool isAndroidTarget = Toolsets.IsAndroidTargetProject(hier.IVsHierarchyToProject());
-                            using (UseIntelCppFileDialog dialog = new UseIntelCppFileDialog(projectname, toolsetList, (int)(nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialogAndroid ? PkgCmdIDList.cmdidUseIntelCompilerDialog : nCmdID), isAndroidTarget))
+                            using (UseIntelCppFileDialog dialog = new UseIntelCppFileDialog(activePlatformName, availablePlatforms, (int)(nCmdID == PkgCmdIDList.cmdidUseIntelCompilerDialogAndroid ? PkgCmdIDList.cmdidUseIntelCompilerDialog : nCmdID), isAndroidTarget))
                             {
                                 try
                                 {
@@ -277,7 +277,7 @@ namespace Intel.Cpp
                     (prgCmds[0].cmdID == PkgCmdIDList.cmdidRevertProjectAndroid) ||
                     (prgCmds[0].cmdID == PkgCmdIDList.cmdidUpgradeProject))
                 {
-                    bool IntelCompilerEnabled = false;
+                    bool toolsetEnabled = false;
                     string platformToolsetValue = String.Empty;
                     if (prgCmds[0].cmdID == PkgCmdIDList.cmdidRevertProject)
                     {
@@ -295,9 +295,9 @@ namespace Intel.Cpp
                     // The command is hidden, not greyed out, when its target toolset is not
                     // available. For example, Revert to Android stays invisible unless the Android
                     // toolset is enabled.
-                    IntelCompilerEnabled = Toolsets.ToolsetEnabled(platformToolsetValue, false);
+                    toolsetEnabled = Toolsets.ToolsetEnabled(platformToolsetValue, false);
                     prgCmds[0].cmdf = (uint)OLECMDF.OLECMDF_SUPPORTED;
-                    prgCmds[0].cmdf |= (uint)(IntelCompilerEnabled ? OLECMDF.OLECMDF_ENABLED : OLECMDF.OLECMDF_INVISIBLE);
+                    prgCmds[0].cmdf |= (uint)(toolsetEnabled ? OLECMDF.OLECMDF_ENABLED : OLECMDF.OLECMDF_INVISIBLE);
 
                     return VSConstants.S_OK;
                 }
@@ -309,10 +309,10 @@ namespace Intel.Cpp
                 // NOTSUPPORTED.
                 if ((prgCmds[0].cmdID >= 369) && (prgCmds[0].cmdID <= 372))
                 {
-                    ItemInfo aii = HierUtils.GetItemInfo(dte, false, true);
+                    ItemInfo itemInfo = HierUtils.GetItemInfo(dte, false, true);
 
                     // Hide "Build Only", "Compile", "Rebuild" and "Clean" menu items if the project is not application/library
-                    if ((!aii.AppOrLib) || (aii.IsIntelToolset))
+                    if ((!itemInfo.AppOrLib) || (itemInfo.IsIntelToolset))
                     {
                         // When the project is an application or library and uses a non-vendor
                         // toolset, nothing is answered here. The shell then uses its own default
@@ -344,12 +344,12 @@ namespace Intel.Cpp
                 {
                     IVsHierarchy hier;
                     Collection<uint> itemIdArray = new Collection<uint>();
-                    string projName = "";
-                    Collection<string> toolsetList = new Collection<string>();
+                    string activePlatformName = "";
+                    Collection<string> availablePlatforms = new Collection<string>();
 
                     // Returns true only when the current selection can be converted with this
                     // command. Otherwise the command is left to the shell.
-                    if (HierUtils.GetFileConversionMenuItemInfo(out hier, ref itemIdArray, ref projName, ref toolsetList, false, (int)prgCmds[0].cmdID))
+                    if (HierUtils.GetFileConversionMenuItemInfo(out hier, ref itemIdArray, ref activePlatformName, ref availablePlatforms, false, (int)prgCmds[0].cmdID))
                     {
                         prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_ENABLED | OLECMDF.OLECMDF_SUPPORTED);
 
