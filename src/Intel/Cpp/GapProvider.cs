@@ -202,7 +202,7 @@ namespace Intel.Cpp
                 gap_opts = "/Qguide=" + ((int)gap_page.GapLevel + 1).ToString() + GAP_OPT_DELIMETER;
 
                 // remarks (diag-disable), if any
-                string ids = (gap_page.GapSuppressRemarkIds).Replace(" ", "");
+                string ids = gap_page.GapSuppressRemarkIds.Replace(" ", "");
                 if (!string.IsNullOrEmpty(ids))
                     gap_opts += "/Qdiag-disable:" + ids + GAP_OPT_DELIMETER;
 
@@ -263,8 +263,7 @@ namespace Intel.Cpp
                         gapInfo.Range = string.Format(CultureInfo.CurrentCulture, "{0}-{1}", start.Line, end.Line);
                     else if (DteUtilities.SelectionContainer != null)
                     {
-                        CodeFunction func = null;
-                        func = (CodeFunction)selection.ActivePoint[vsCMElement.vsCMElementFunction];
+                        CodeFunction func = (CodeFunction)selection.ActivePoint[vsCMElement.vsCMElementFunction];
                         if (func != null)
                         {
                             start = func.StartPoint;

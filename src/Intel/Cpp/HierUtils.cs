@@ -79,7 +79,7 @@ namespace Intel.Cpp
             {
                 // Root selected while a document window is active: no file node can be resolved,
                 // so the info is returned with only project-level fields filled.
-                if (itemId == (uint)VSConstants.VSITEMID.Root &&                       
+                if (itemId == VSConstants.VSITEMID_ROOT &&                       
                     doc != null && 
                     dte.ActiveWindow == doc.ActiveWindow)
                 {
@@ -136,7 +136,7 @@ namespace Intel.Cpp
         
         private static string GetCompilerConfigurationPropertyValue(VCConfiguration vcconfig, string propertyName)
         {
-            var vccc = vcconfig.Tools as IVCCollection;
+            var vccc = vcconfig.Tools;
             if (vccc != null)
             {
                 var clctool = vccc.Item("VCCLCompilerTool") as VCCLCompilerTool;
@@ -154,7 +154,7 @@ namespace Intel.Cpp
 
         private static string GetCompilerFilePropertyValue(VCFile vcFile, string fullCfgName, string propertyName)
         {
-            var fileConfigs = vcFile.FileConfigurations as IVCCollection;
+            var fileConfigs = vcFile.FileConfigurations;
             if (fileConfigs != null)
             {
                 VCFileConfiguration vcFileConfig = fileConfigs.Item(fullCfgName) as VCFileConfiguration;
@@ -244,9 +244,9 @@ namespace Intel.Cpp
                 owp.OutputString(formatString + Environment.NewLine);
                 System.Windows.Forms.Application.DoEvents();
 
-                foreach (VCConfiguration vcConfig in vcPrj.Configurations as IVCCollection)
+                foreach (VCConfiguration vcConfig in vcPrj.Configurations)
                 {
-                    VCPlatform vcPlatform = vcConfig.Platform as VCPlatform;
+                    VCPlatform vcPlatform = vcConfig.Platform;
                     if (vcPlatform == null || Cpp.Toolsets.IsUnsupportedPlatform(vcPlatform.Name))
                     {
                         continue;
@@ -571,7 +571,7 @@ namespace Intel.Cpp
             {
                 // A single selection of the root node, or the multi-selection marker without a
                 // selection object, has no file to convert.
-                if ((uint)VSConstants.VSITEMID.Selection == itemId || (uint)VSConstants.VSITEMID.Root == itemId)
+                if (VSConstants.VSITEMID_SELECTION == itemId || VSConstants.VSITEMID_ROOT == itemId)
                 {
                     return false;
                 }
@@ -805,7 +805,7 @@ namespace Intel.Cpp
             }
             // Assumes the configuration has a VCCLCompilerTool. If the lookup yields null, the
             // GetEvaluatedPropertyValue call throws.
-            VCCLCompilerTool vcTool = (vcConfig.Tools as IVCCollection).Item("VCCLCompilerTool") as VCCLCompilerTool;
+            VCCLCompilerTool vcTool = vcConfig.Tools.Item("VCCLCompilerTool") as VCCLCompilerTool;
             IVCRulePropertyStorage vcRuleCompilerTool = vcTool as IVCRulePropertyStorage;
 
             // if value is already set, no need to reset it
@@ -946,8 +946,6 @@ namespace Intel.Cpp
 
         internal static int SetPCHInformation(IVsHierarchy hierarchy, string cfg, IList<VCFile> itemsToConvert, string sPropValue)
         {
-            int hr = VSConstants.S_OK;
-
             if (hierarchy == null)
             {
                 return VSConstants.E_FAIL;
@@ -985,7 +983,7 @@ namespace Intel.Cpp
                     return VSConstants.E_FAIL;
                 }
             }
-            return hr;            
+            return VSConstants.S_OK;
         }
 
         internal static int UpdateProjectToolsetInformationAfterFilesUpdate(IVsHierarchy hierarchy, Dictionary<string, bool> changedCfgs, IList<VCFile> itemsToConvert, string toolsetValue)
@@ -1075,7 +1073,7 @@ namespace Intel.Cpp
                             // Rebuilds the "Config|Platform" key so that only the configuration
                             // named by kvp.Key is touched. Unsupported platforms are skipped even
                             // if their key matches.
-                            if ((string)(cfg.ConfigurationName + "|" + cfg.Platform.Name) == kvp.Key)
+                            if (cfg.ConfigurationName + "|" + cfg.Platform.Name == kvp.Key)
                             {
                                 Cpp.Toolsets.SetPlatformToolsetProperty(cfg, toolsetValue, isAndroidStudioProject);     
                             }
@@ -1135,8 +1133,7 @@ namespace Intel.Cpp
                             }
                         }
                     }
-                    hr = CollectHierNodeVCFiles(hierarchy, ref vcFiles, uItemId);
-                    return hr;
+                    return CollectHierNodeVCFiles(hierarchy, ref vcFiles, uItemId);
                 }
             }
             return hr;

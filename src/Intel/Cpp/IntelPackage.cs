@@ -65,11 +65,7 @@ namespace Intel.Cpp
             //Register for the global events. This is a workaround to monitor item properties changes.
             dte = await GetServiceAsync(typeof(SDTE)) as DTE2;
 
-            object vsCmdTarget = this.GetService(typeof(SVsRegisterPriorityCommandTarget));
-            if (vsCmdTarget != null)
-            {
-                rpcTarget = vsCmdTarget as IVsRegisterPriorityCommandTarget;
-            }
+            rpcTarget = this.GetService(typeof(SVsRegisterPriorityCommandTarget)) as IVsRegisterPriorityCommandTarget;
 
             if (rpcTarget != null)
             {
@@ -193,12 +189,10 @@ namespace Intel.Cpp
                         // The package keeps its options page; the advisor call uses it and
                         // leaves it to the package.
                         GAPPage page = (GAPPage)GetDialogPage(typeof(GAPPage));
-                        {
-                            Cursor.Current = Cursors.WaitCursor;
-                            GapProvider gapProvider = new GapProvider();
-                            gapProvider.ExecGap(page, nCmdID);
-                            Cursor.Current = Cursors.Default;
-                        }
+                        Cursor.Current = Cursors.WaitCursor;
+                        GapProvider gapProvider = new GapProvider();
+                        gapProvider.ExecGap(page, nCmdID);
+                        Cursor.Current = Cursors.Default;
                         return VSConstants.S_OK;
                     }
                 }
@@ -329,7 +323,7 @@ namespace Intel.Cpp
                 // accepts them, and it may also write menu text through pCmdText.
                 prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_INVISIBLE);
 
-                if (GapProvider.IsGapEnabled(prgCmds[0], (IntPtr)pCmdText))
+                if (GapProvider.IsGapEnabled(prgCmds[0], pCmdText))
                 {
                     prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_ENABLED | OLECMDF.OLECMDF_SUPPORTED);
 
