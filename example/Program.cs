@@ -16,7 +16,7 @@ internal static class Program
         if (args.Length < 2)
         {
             Console.Error.WriteLine("usage: Example <project.vcxproj> <command> [--files a.cpp,b.cpp | --file a.cpp [--line N | --lines A-B]] [--config Debug|Win32] [--no-toolsets]");
-            Console.Error.WriteLine("command: a PkgCmdIDList name (cmdidUpgradeProject...), BuildMenu or OptionsRoot");
+            Console.Error.WriteLine("command: a PkgCmdIDList name (cmdidUpgradeProject...), PgoMenu or OptionsRoot");
             return 2;
         }
         string Option(string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
@@ -46,12 +46,12 @@ internal static class Program
                 Console.WriteLine("Options root: " + IntelPackage.ToolsOptionsRootName);
                 return 0;
             }
-            if (command == "BuildMenu")
+            if (command == "PgoMenu")
             {
-                foreach (uint id in new uint[] { 369, 370, 371, 372 })
+                foreach (VSConstants.VSStd2KCmdID id in new[] { VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_INSTRUMENT, VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_OPT, VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_UPDATE, VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_RUNSCENARIO })
                 {
-                    vs.QueryStatus(VSConstants.CMDSETID.StandardCommandSet2K_guid, id, out bool on, out bool shown, out _);
-                    Console.WriteLine("Build menu item {0}: {1}", id, on ? "enabled" : shown ? "disabled" : "hidden");
+                    vs.QueryStatus(VSConstants.CMDSETID.StandardCommandSet2K_guid, (uint)id, out bool on, out bool shown, out _);
+                    Console.WriteLine("PGO menu item {0}: {1}", id, on ? "enabled" : shown ? "disabled" : "hidden");
                 }
                 return 0;
             }

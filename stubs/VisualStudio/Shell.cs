@@ -27,14 +27,14 @@ namespace StandIn
 
         /// <summary>
         /// The command router: registered targets first, then the shell itself, which knows the
-        /// build commands (Build Only, Compile, Rebuild, Clean: 369 to 372) and shows them. A
+        /// profile-guided optimization commands (Instrument to Run Scenario) and shows them. A
         /// target's exception ends the routing with its HRESULT, as a call through COM does.
         /// </summary>
         public int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText)
         {
             Guid group = pguidCmdGroup;
             int hr = Route(target => target.QueryStatus(ref group, cCmds, prgCmds, pCmdText));
-            if (hr == NotSupported && group == VSConstants.CMDSETID.StandardCommandSet2K_guid && prgCmds[0].cmdID >= 369 && prgCmds[0].cmdID <= 372)
+            if (hr == NotSupported && group == VSConstants.CMDSETID.StandardCommandSet2K_guid && prgCmds[0].cmdID >= (uint)VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_INSTRUMENT && prgCmds[0].cmdID <= (uint)VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_RUNSCENARIO)
             {
                 prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_ENABLED);
                 return VSConstants.S_OK;

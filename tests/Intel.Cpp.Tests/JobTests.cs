@@ -7,6 +7,7 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.OLE.Interop;
 using StandIn;
 using Xunit;
+using Std2K = Microsoft.VisualStudio.VSConstants.VSStd2KCmdID;
 
 namespace Intel.Cpp.Tests
 {
@@ -22,7 +23,7 @@ namespace Intel.Cpp.Tests
         {
             using (var host = new Host(new[] { "Release|x64:" + Host.Vendor + ":Application:Optimization=MaxSpeedHighLevel", "Debug|x64:" + Host.Vendor + ":Application:Optimization=MaxSpeedHighLevel" }))
             {
-                Assert.Equal(VSConstants.S_OK, host.Vs.QueryStatus(VSConstants.CMDSETID.StandardCommandSet2K_guid, 369, out bool _, out bool visible, out string _));
+                Assert.Equal(VSConstants.S_OK, host.Vs.QueryStatus(VSConstants.CMDSETID.StandardCommandSet2K_guid, (uint)Std2K.ECMD_OTB_PGO_INSTRUMENT, out bool _, out bool visible, out string _));
                 Assert.False(visible);
 
                 host.SetGeneral("Release|x64", "PlatformToolset", "v142");
@@ -33,7 +34,7 @@ namespace Intel.Cpp.Tests
                 Assert.Equal("MaxSpeedHighLevel", host.Cl("Debug|x64", "Optimization"));
 
                 host.Vs.Dispose();
-                host.Vs.QueryStatus(VSConstants.CMDSETID.StandardCommandSet2K_guid, 369, out bool _, out visible, out string _);
+                host.Vs.QueryStatus(VSConstants.CMDSETID.StandardCommandSet2K_guid, (uint)Std2K.ECMD_OTB_PGO_INSTRUMENT, out bool _, out visible, out string _);
                 Assert.True(visible);
             }
         }
@@ -108,22 +109,22 @@ namespace Intel.Cpp.Tests
         }
 
         [Fact]
-        public void BuildMenuIsHiddenForVendorToolsetAndNonApplicationProjects()
+        public void PgoMenuIsHiddenForVendorToolsetAndNonApplicationProjects()
         {
             using (var host = new Host(new[] { "Debug|Win32:v142:Application", "Release|Win32:v142:Utility", "Release|x64:" + Host.Vendor + ":Application" }))
             {
                 Guid set = VSConstants.CMDSETID.StandardCommandSet2K_guid;
-                Assert.Equal(VSConstants.S_OK, host.Vs.QueryStatus(set, 372, out bool _, out bool visible, out string _));
+                Assert.Equal(VSConstants.S_OK, host.Vs.QueryStatus(set, (uint)Std2K.ECMD_OTB_PGO_RUNSCENARIO, out bool _, out bool visible, out string _));
                 Assert.False(visible);
 
                 host.Vs.ActiveConfiguration = "Release|Win32";
-                Assert.Equal(VSConstants.S_OK, host.Vs.QueryStatus(set, 370, out bool _, out visible, out string _));
+                Assert.Equal(VSConstants.S_OK, host.Vs.QueryStatus(set, (uint)Std2K.ECMD_OTB_PGO_OPT, out bool _, out visible, out string _));
                 Assert.False(visible);
 
                 host.Vs.ActiveConfiguration = "Debug|Win32";
-                host.Vs.QueryStatus(set, 369, out bool enabled, out visible, out string _);
+                host.Vs.QueryStatus(set, (uint)Std2K.ECMD_OTB_PGO_INSTRUMENT, out bool enabled, out visible, out string _);
                 Assert.True(enabled);
-                Assert.Equal(NotSupported, host.Vs.QueryStatus(set, 373, out bool _, out visible, out string _));
+                Assert.Equal(NotSupported, host.Vs.QueryStatus(set, (uint)Std2K.ECMD_OTB_PGO_RUNSCENARIO + 1, out bool _, out visible, out string _));
             }
         }
 

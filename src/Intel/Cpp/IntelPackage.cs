@@ -298,14 +298,13 @@ namespace Intel.Cpp
             }
             else if (pguidCmdGroup == VSConstants.CMDSETID.StandardCommandSet2K_guid)
             {
-                // Command IDs 369 through 372 in the standard 2K set are the build, compile,
-                // rebuild and clean entries named below. Other IDs in that set fall through to
-                // NOTSUPPORTED.
-                if ((prgCmds[0].cmdID >= 369) && (prgCmds[0].cmdID <= 372))
+                // The profile-guided optimization commands of the standard 2K set, Instrument
+                // through Run Scenario. Other IDs in that set fall through to NOTSUPPORTED.
+                if ((prgCmds[0].cmdID >= (uint)VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_INSTRUMENT) && (prgCmds[0].cmdID <= (uint)VSConstants.VSStd2KCmdID.ECMD_OTB_PGO_RUNSCENARIO))
                 {
                     ItemInfo itemInfo = HierUtils.GetItemInfo(dte, false, true);
 
-                    // Hide "Build Only", "Compile", "Rebuild" and "Clean" menu items if the project is not application/library
+                    // Hide the profile-guided optimization menu items if the project is not application/library
                     if ((!itemInfo.AppOrLib) || (itemInfo.IsIntelToolset))
                     {
                         // When the project is an application or library and uses a non-vendor
