@@ -202,7 +202,7 @@ namespace Intel.Cpp
             foreach (IVsHierarchy hier in selHiers)
             {
                 Project prj = DteUtilities.IVsHierarchyToProject(hier);
-                bool isAndroidStudioProject = Cpp.Toolsets.IsAndroidTargetProject(prj);
+                bool isAndroidTarget = Cpp.Toolsets.IsAndroidTargetProject(prj);
 
                 VCProject vcPrj = (VCProject)prj?.Object;
                 if (vcPrj == null)
@@ -254,7 +254,7 @@ namespace Intel.Cpp
 
                     try
                     {
-                        Cpp.Toolsets.SetPlatformToolsetProperty(vcConfig, propValue, isAndroidStudioProject);
+                        Cpp.Toolsets.SetPlatformToolsetProperty(vcConfig, propValue, isAndroidTarget);
 
                         // A platform shared by several configurations produces one success line.
                         // It is reported after the first configuration that succeeds.
@@ -375,7 +375,7 @@ namespace Intel.Cpp
                 return false;
             }
 
-            bool isAndroidStudioProject = Cpp.Toolsets.IsAndroidTargetProject(project);
+            bool isAndroidTarget = Cpp.Toolsets.IsAndroidTargetProject(project);
             EnvDTE.ConfigurationManager cfgMan = project.ConfigurationManager;
 
             EnvDTE.Configuration activeConfig = cfgMan.ActiveConfiguration;
@@ -491,7 +491,7 @@ namespace Intel.Cpp
                             {
                                 if (convertTo == (int)eConvertTo.eToMsBuildICL)
                                 {
-                                    if (!isAndroidStudioProject)
+                                    if (!isAndroidTarget)
                                     {
                                         itemWasFound = true;
                                         break;
@@ -499,7 +499,7 @@ namespace Intel.Cpp
                                 }
                                 else if (convertTo == (int)eConvertTo.eToMsBuildICLAndroid)
                                 {
-                                    if (isAndroidStudioProject)
+                                    if (isAndroidTarget)
                                     {
                                         itemWasFound = true;
                                         break;
@@ -660,7 +660,7 @@ namespace Intel.Cpp
                 throw new InvalidOperationException("Can't set Platform Toolset property.");
             }
 
-            bool isAndroidStudioProject = Cpp.Toolsets.IsAndroidTargetProject(project);
+            bool isAndroidTarget = Cpp.Toolsets.IsAndroidTargetProject(project);
 
             //stores which configurations were changed, so we are going to update those files only that belong to these configurations only
             Dictionary<string, bool>  changedCfgs = new Dictionary<string, bool>();
@@ -674,7 +674,7 @@ namespace Intel.Cpp
                 // Active-only mode applies the toolset without the unsupported-platform filter and
                 // without catching InvalidOperationException. A failure therefore propagates to
                 // the caller, and the platform lists stay empty.
-                bool locChg = Cpp.Toolsets.SetPlatformToolsetProperty(vcConfigs.Item(activeFullCfg), propertyValue, isAndroidStudioProject);
+                bool locChg = Cpp.Toolsets.SetPlatformToolsetProperty(vcConfigs.Item(activeFullCfg), propertyValue, isAndroidTarget);
                 changedCfgs.Add(activeFullCfg, locChg);
                 return changedCfgs;
             }
@@ -686,7 +686,7 @@ namespace Intel.Cpp
                     bool locChg = false;
                     try
                     {
-                        locChg = Cpp.Toolsets.SetPlatformToolsetProperty(cfg, propertyValue, isAndroidStudioProject);
+                        locChg = Cpp.Toolsets.SetPlatformToolsetProperty(cfg, propertyValue, isAndroidTarget);
                         // Each platform is recorded once even when several configurations share
                         // it, so the summary prints one line per platform.
                         if (!projectSupportedPlatforms.Contains(cfg.Platform.Name))
@@ -1063,7 +1063,7 @@ namespace Intel.Cpp
                         throw new InvalidOperationException("Can't set Platform Toolset property.");
                     }
 
-                    bool isAndroidStudioProject = Cpp.Toolsets.IsAndroidTargetProject(project);
+                    bool isAndroidTarget = Cpp.Toolsets.IsAndroidTargetProject(project);
 
                     IVCCollection vcConfigs = vcPrj.Configurations;
                     foreach (VCConfiguration cfg in vcConfigs)
@@ -1075,7 +1075,7 @@ namespace Intel.Cpp
                             // if their key matches.
                             if (cfg.ConfigurationName + "|" + cfg.Platform.Name == kvp.Key)
                             {
-                                Cpp.Toolsets.SetPlatformToolsetProperty(cfg, toolsetValue, isAndroidStudioProject);     
+                                Cpp.Toolsets.SetPlatformToolsetProperty(cfg, toolsetValue, isAndroidTarget);     
                             }
                         }
                     }  

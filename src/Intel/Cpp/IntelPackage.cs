@@ -376,17 +376,17 @@ namespace Intel.Cpp
                     return;
                 }
 
-                IVsSolution myService;
+                IVsSolution solution;
                 string projectFullPath;
                 IVsHierarchy pHierProj;
 
-                myService = this.GetService(typeof(SVsSolution)) as IVsSolution;
+                solution = this.GetService(typeof(SVsSolution)) as IVsSolution;
 
                 // The project's full path is used as its unique name to find its hierarchy in the
                 // solution.
                 projectFullPath = vcConfig.Evaluate("$(MSBuildProjectFullPath)");
 
-                ErrorHandler.ThrowOnFailure(myService.GetProjectOfUniqueName(projectFullPath, out pHierProj));
+                ErrorHandler.ThrowOnFailure(solution.GetProjectOfUniqueName(projectFullPath, out pHierProj));
 
                 if (!(pHierProj is IVsBuildPropertyStorage storage))
                 {
