@@ -304,7 +304,7 @@ namespace Intel.Cpp
                 {
                     ItemInfo itemInfo = HierUtils.GetItemInfo(dte, false, true);
 
-                    // Hide the profile-guided optimization menu items if the project is not application/library
+                    // Hide the profile-guided optimization menu items if the project is not application/library or uses a vendor toolset
                     if ((!itemInfo.AppOrLib) || (itemInfo.IsIntelToolset))
                     {
                         // When the project is an application or library and uses a non-vendor
